@@ -239,7 +239,7 @@ namespace CANtoRS232
             this.IsSaveDLC = true;
             this.IsSaveData = true;
             this.IDFilterStart = "1";
-            this.IDFIlterEnd = "1FFFFFF";
+            this.IDFIlterEnd = "1FFFFFFF";
         }
 
         private void AddID(Button sender)

@@ -2,6 +2,8 @@ using CANtoRS232.Common;
 using CANtoRS232.Common.COMSerial;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.IO.Ports;
 using System.Windows;
 using System.Windows.Threading;
@@ -16,6 +18,9 @@ namespace CANtoRS232
         private List<Port> _portList = new List<Port>();
         private Dictionary<SendHEXDataControl, DispatcherTimer> _timerList = new Dictionary<SendHEXDataControl, DispatcherTimer>();
         private LoggingPage _loggingPage = new LoggingPage();
+        private DispatcherTimer _loggingStopTimer = new DispatcherTimer();
+        private Dictionary<LoggingPage.LoggingIDInfo, DateTime> _lastLoggedTime = new Dictionary<LoggingPage.LoggingIDInfo, DateTime>();
+        private string _logFilePath = null;
 
         public MainWindow()
         {
@@ -25,6 +30,7 @@ namespace CANtoRS232
             combo_baudrate.ItemsSource = Const.ARRAY_RS232_BAUDRATE;
             combo_baudrate.SelectedItem = Const.DEFAULT_BUADRATE;
             frame_logging.Navigate(_loggingPage);
+            _loggingStopTimer.Tick += (s, e) => StopLogging();
         }
 
         private void btn_port_open_Click(object sender, RoutedEventArgs e)
@@ -41,6 +47,7 @@ namespace CANtoRS232
                 return;
             }
 
+            port.MessageReceived += Port_MessageReceived;
             _portList.Add(port);
             foreach (SendHEXDataControl control in panel_send_message.Children)
                 control.SetPortList(_portList);
@@ -75,6 +82,7 @@ namespace CANtoRS232
                 timer.Tick += (s, ev) =>
                 {
                     port.Send(args.Message);
+                    LogMessage(args.Message);
                     if (!args.IsInfinite && ++count >= args.Count)
                     {
                         timer.Stop();
@@ -89,6 +97,63 @@ namespace CANtoRS232
             {
                 panel_send_message.Children.Remove(control);
             }
+        }
+
+        private void Port_MessageReceived(object sender, CANMessage message)
+        {
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(
+                delegate()
+                {
+                    LogMessage(message);
+                }));
+        }
+
+        private void btn_logging_Click(object sender, RoutedEventArgs e)
+        {
+            if (_logFilePath != null)
+                StopLogging();
+            else if (string.IsNullOrEmpty(_loggingPage.Path))
+                MessageBox.Show("로그 파일 경로가 선택되지 않았습니다", "오류");
+            else
+            {
+                _logFilePath = Path.Combine(_loggingPage.Path, DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".txt");
+                File.WriteAllText(_logFilePath, string.Empty);
+                _lastLoggedTime.Clear();
+                if (!_loggingPage.IsStopManual)
+                {
+                    _loggingStopTimer.Interval = TimeSpan.FromMinutes(_loggingPage.LoggingTime);
+                    _loggingStopTimer.Start();
+                }
+                btn_logging.Content = "Logging STOP";
+            }
+        }
+
+        private void StopLogging()
+        {
+            _loggingStopTimer.Stop();
+            _logFilePath = null;
+            btn_logging.Content = "Logging START";
+        }
+
+        private void LogMessage(CANMessage message)
+        {
+            if (_logFilePath == null)
+                return;
+
+            uint id = BitConverter.ToUInt32(message.ID, 0);
+            uint start, end;
+            uint.TryParse(_loggingPage.IDFilterStart, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out start);
+            uint.TryParse(_loggingPage.IDFIlterEnd, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out end);
+            LoggingPage.LoggingIDInfo info = _loggingPage._loggingIDlist.Find(x => x.IntID == id && x.Dir == message.Dir);
+            DateTime now = DateTime.Now;
+            DateTime last;
+            if (info == null || id < start || id > end
+                || (_lastLoggedTime.TryGetValue(info, out last) && (now - last).TotalMilliseconds < _loggingPage.LoggingInterval))
+                return;
+
+            _lastLoggedTime[info] = now;
+            File.AppendAllText(_logFilePath, string.Join("\t", now.ToString("HH:mm:ss.fff"), id.ToString("X"), message.Dir,
+                message.DLC, BitConverter.ToString(message.Data).Replace("-", " ")) + Environment.NewLine);
         }
     }
 }
