@@ -71,7 +71,7 @@ namespace CANtoRS232
             TextBox tBox = sender as TextBox;
             if (tBox.Text != string.Empty)
             {
-                Regex regex = new Regex(@"[g-zG-Z]");
+                Regex regex = new Regex(@"[^0-9a-fA-F]");
                 if (regex.IsMatch(tBox.Text))
                 {
                     MessageBox.Show("16진수만 입력 가능합니다", "오류");

@@ -153,7 +153,11 @@ namespace CANtoRS232
                         CANMessage cmes = new CANMessage();
                         cmes.PortName = combo_send_port.SelectedValue.ToString();
                         cmes.Dir = "Tx";
-                        cmes.DLC = uint.Parse(tbox_send_dlc.Text);
+                        if (!uint.TryParse(tbox_send_dlc.Text, out cmes.DLC))
+                        {
+                            MessageBox.Show("DLC 입력 오류\nDLC를 다시 확인 바랍니다", "오류");
+                            return;
+                        }
                         if (!double.TryParse(tbox_count.Text, out count))
                             count = 1;
                         cmes.ID = RS232Converter.GetIDToByte(tbox_send_id.Text);
@@ -254,7 +258,7 @@ namespace CANtoRS232
             TextBox tbox = sender as TextBox;
             if (tbox.Text != string.Empty)
             {
-                Regex expression = new Regex(@"[g-zG-Z]"); // G~Z or g~z                   
+                Regex expression = new Regex(@"[^0-9a-fA-F]"); // not 0~9, A~F or a~f                   
                 if (expression.IsMatch(tbox.Text))
                 {
                     MessageBox.Show("16진수만 입력 가능합니다", "오류");

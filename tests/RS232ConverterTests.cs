@@ -44,6 +44,8 @@ namespace CANtoRS232.Tests
         {
             Assert.Equal(new byte[] { 0xFF, 0x07, 0x00, 0x00 }, RS232Converter.GetIDToByte("7FF"));
             Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFF, 0x1F }, RS232Converter.GetIDToByte("1FFFFFFF"));
+            Assert.Equal(new byte[] { 0x01, 0x00, 0x00, 0x00 }, RS232Converter.GetIDToByte("000000001"));
+            Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF }, RS232Converter.GetIDToByte("123456789"));
             Assert.False(RS232Converter.IsExtendedID(new byte[] { 0xFF, 0x07, 0x00, 0x00 }));
             Assert.True(RS232Converter.IsExtendedID(new byte[] { 0x00, 0x08, 0x00, 0x00 }));
             Assert.Equal(0x0201L, RS232Converter.ToInt64(new byte[] { 0x01, 0x02 }));

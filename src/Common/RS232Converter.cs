@@ -74,7 +74,8 @@ namespace CANtoRS232.Common
         {
             byte[] result = new byte[4];
 
-            char[] charID = id.ToCharArray();
+            char[] charID = id.TrimStart('0').ToCharArray();
+            if (charID.Length > 8) charID = "FFFFFFFF".ToCharArray();
             char[] resultID = new char[8] { '0', '0', '0', '0', '0', '0', '0', '0' };
             System.Array.Copy(charID, 0, resultID, resultID.Length - charID.Length, charID.Length);
             string newID = new string(resultID);
