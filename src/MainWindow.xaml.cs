@@ -28,7 +28,7 @@ namespace CANtoRS232
 
             combo_port_name.ItemsSource = SerialPort.GetPortNames();
             combo_baudrate.ItemsSource = Const.ARRAY_RS232_BAUDRATE;
-            combo_baudrate.SelectedItem = Const.DEFAULT_BUADRATE;
+            combo_baudrate.SelectedItem = Const.DEFAULT_BAUDRATE;
             frame_logging.Navigate(_loggingPage);
             _loggingStopTimer.Tick += (s, e) => StopLogging();
         }

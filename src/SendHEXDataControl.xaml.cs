@@ -57,7 +57,7 @@ namespace CANtoRS232
         {
             set
             {
-                ControIsEnabled(value);
+                ControlIsEnabled(value);
                 if (value == true)
                     State = MessageButtonType.Stop;
                 else
@@ -94,9 +94,9 @@ namespace CANtoRS232
             {             
                 _ports = new string[_portList.Count];
                 int i = 0;
-                foreach (Port e in _portList)
+                foreach (Port port in _portList)
                 {
-                    _ports[i++] = e.PortName;
+                    _ports[i++] = port.PortName;
                 }                
 
                 combo_send_port.ItemsSource = _ports;
@@ -108,7 +108,7 @@ namespace CANtoRS232
             }
         }
 
-        private void ControIsEnabled(bool isEnable)
+        private void ControlIsEnabled(bool isEnable)
         {
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, (Action)(() =>
             {
@@ -203,9 +203,9 @@ namespace CANtoRS232
             {
                 _ports = new string[_portList.Count];
                 int i = 0;
-                foreach (Port e1 in _portList)
+                foreach (Port port in _portList)
                 {
-                    _ports[i++] = e1.PortName;
+                    _ports[i++] = port.PortName;
                 }
 
                 combo_send_port.ItemsSource = _ports;

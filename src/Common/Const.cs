@@ -7,7 +7,7 @@ namespace CANtoRS232.Common
 
     internal static class Const
     {
-        public static readonly int DEFAULT_BUADRATE = 115200;
+        public static readonly int DEFAULT_BAUDRATE = 115200;
 
         public static readonly int DEFAULT_TIMER_INTERVAL = 250;
 
