@@ -37,7 +37,7 @@ namespace CANtoRS232
 
         private void btn_ok_Click(object sender, RoutedEventArgs e)
         {
-            ID = tbox_id.Text.ToString();
+            ID = tbox_id.Text;
             if (!uint.TryParse(ID, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out IntID))
             {
                 MessageBox.Show("16진수만 입력 가능합니다", "오류");
@@ -80,9 +80,7 @@ namespace CANtoRS232
                 else
                 {
                     byte[] data = RS232Converter.GetIDToByte(tBox.Text);
-                    uint result;
-
-                    result = BitConverter.ToUInt32(data, 0);
+                    uint result = BitConverter.ToUInt32(data, 0);
 
                     if (result > 0x1FFFFFFF)
                         tBox.Text = "1FFFFFFF";

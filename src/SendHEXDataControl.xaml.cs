@@ -170,7 +170,7 @@ namespace CANtoRS232
                             if (tboxList[index+1].GetType().Equals(typeof(TextBox)))
                             {
                                 TextBox tbox = tboxList[index+1] as TextBox;                                
-                                if (tbox.Text.Equals(string.Empty)) cmes.Data[index] = Convert.ToByte(0);
+                                if (tbox.Text.Equals(string.Empty)) cmes.Data[index] = 0;
                                 else cmes.Data[index] = Convert.ToByte(tbox.Text, 16);
                             }
                         }
@@ -243,7 +243,7 @@ namespace CANtoRS232
             {
                 try
                 {
-                    Byte val = Convert.ToByte(tbox.Text, 16);
+                    Convert.ToByte(tbox.Text, 16);
                 }
                 catch
                 {

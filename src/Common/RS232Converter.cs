@@ -98,17 +98,13 @@ namespace CANtoRS232.Common
 
         public static byte GetCheckSum(byte[] array, int start, int end)
         {
-            byte result = 0x00;
-
             int sum = 0;
             for (int i = start; i < end; i++)
             {
                 sum += array[i];
             }
 
-            result = (byte)sum;
-
-            return result;
+            return (byte)sum;
         }
 
         private static byte[] GetBaseBitRateCMD()
@@ -117,7 +113,7 @@ namespace CANtoRS232.Common
 
             bitrateCMD[0] = 0xF0;
             bitrateCMD[1] = 0x84;
-            bitrateCMD[2] = System.Convert.ToByte(12);
+            bitrateCMD[2] = 12;
             bitrateCMD[3] = 0xFF;
             bitrateCMD[4] = 0x07;
             bitrateCMD[5] = 0x00;
@@ -162,7 +158,7 @@ namespace CANtoRS232.Common
 
             baudrateCMD[0] = 0xF0;
             baudrateCMD[1] = 0x84;
-            baudrateCMD[2] = System.Convert.ToByte(12);
+            baudrateCMD[2] = 12;
             baudrateCMD[3] = 0xFF;
             baudrateCMD[4] = 0x07;
             baudrateCMD[5] = 0x00;
@@ -239,16 +235,12 @@ namespace CANtoRS232.Common
 
         public static uint ToUInt(byte[] putByte)
         {
-            uint newVal = 0x0;
-
             byte[] tempArray = new byte[4];
             tempArray[2] = putByte[putByte.Length - 1];
             tempArray[3] = putByte[putByte.Length - 2];
 
             Array.Reverse(tempArray);
-            newVal = BitConverter.ToUInt32(tempArray, 0);
-
-            return newVal;
+            return BitConverter.ToUInt32(tempArray, 0);
         }
     }
 }
